@@ -919,7 +919,7 @@ namespace WpfMediaEventOrganizer
             {
                 TextBox textbox = (TextBox)sender;
                 // The binding uses UpdateSourceTrigger=Explicit, so each edit is pushed to the
-                // event's Title by hand.
+                // event's Name by hand.
                 textbox.GetBindingExpression(TextBox.TextProperty).UpdateSource();                
             }
             catch (Exception) { }

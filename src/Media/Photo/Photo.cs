@@ -242,7 +242,7 @@ namespace WpfMediaEventOrganizer.Media.Photo
             for (int i = page*MAX_PHOTOS; i < items.Count; i++)
             {
                 // just stop if we are going over the range
-                if (i > (page + 1) * MAX_PHOTOS)
+                if (i >= (page + 1) * MAX_PHOTOS)
                     break;
 
                 try
@@ -284,9 +284,8 @@ namespace WpfMediaEventOrganizer.Media.Photo
             // A new list always goes back to the first page.
             m_maxPages = m_currentPage = 0;
 
-            // Page count uses integer division: 45 photos give 45 / 19 = 2.
-            if (photos.Count > MAX_PHOTOS)
-                m_maxPages = photos.Count / MAX_PHOTOS;
+            // Page count rounds up, so the last page takes the rest: 45 photos give 3 pages.
+            m_maxPages = (photos.Count + MAX_PHOTOS - 1) / MAX_PHOTOS;
 
             return LoadPhotos(0);
         }
