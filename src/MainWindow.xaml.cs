@@ -194,11 +194,13 @@ namespace WpfMediaEventOrganizer
                 m_rescan = false;
 			} else { // Not rescanning (move phase)
 				// Root updated outside this thread
+				if (e.Result != null) {
 				UpdateState("Copying to new root...");
 				RecurseFolders.finishCopyToNewEventRoot((Event)e.Result);
 				UpdateState("Done copying to new root...");
                 // After the load phase the tree is regrouped with the current slider gap.
                 reCompute((int)slider1.Value);
+				}
 			}
 
 			// Restore the state of the UI
