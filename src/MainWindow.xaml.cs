@@ -110,6 +110,7 @@ namespace WpfMediaEventOrganizer
                 Graphics graph = Graphics.FromHwnd(hwnd);
                 float dx = graph.DpiX;
                 float dy = graph.DpiY;
+                graph.Dispose();
 
                 NonClientRegionAPI.MARGINS margins = new NonClientRegionAPI.MARGINS();
                 // Margins are in device pixels, so the 5-unit border is scaled by DPI. At 144 dpi,
@@ -117,8 +118,8 @@ namespace WpfMediaEventOrganizer
                 margins.cxLeftWidth = Convert.ToInt32(5 * (dx / 96));
                 margins.cxRightWidth = Convert.ToInt32(5 * (dx / 96));
                 // we want to extend through the top bar.
-                margins.cyTopHeight = Convert.ToInt32(((int)topBar.ActualHeight + 5) * (dx / 96));
-                margins.cyBottomHeight = Convert.ToInt32(5 * (dx / 96));
+                margins.cyTopHeight = Convert.ToInt32(((int)topBar.ActualHeight + 5) * (dy / 96));
+                margins.cyBottomHeight = Convert.ToInt32(5 * (dy / 96));
                 int ret = NonClientRegionAPI.DwmExtendFrameIntoClientArea(mainWindowSrc.Handle, ref margins);
             }
             catch (System.DllNotFoundException)
@@ -374,7 +375,7 @@ namespace WpfMediaEventOrganizer
 			// Occurs outside of UI thread
             e.Result = RecurseFolders.copyToNewEventRoot(null, m_sliderBackgroundWorker);
 			
-			if (m_backgroundWorker.CancellationPending) {
+			if (m_sliderBackgroundWorker.CancellationPending) {
 				e.Cancel = true;
 			}
 		}
@@ -772,9 +773,9 @@ namespace WpfMediaEventOrganizer
             if (item != null)
             {
                 exceptItems.Add(item);
-                while (item.Parent != null)
+                while ((item = ItemsControl.ItemsControlFromItemContainer(item) as TreeViewItem) != null)
                 {
-                    exceptItems.Add((TreeViewItem)item.TemplatedParent);
+                    exceptItems.Add(item);
                 }
             }
 

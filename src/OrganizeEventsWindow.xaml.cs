@@ -145,7 +145,15 @@ namespace WpfMediaEventOrganizer
 
             // Open the two files.
             fs1 = new FileStream(file1, FileMode.Open);
-            fs2 = new FileStream(file2, FileMode.Open);
+            try
+            {
+                fs2 = new FileStream(file2, FileMode.Open);
+            }
+            catch (Exception)
+            {
+                fs1.Close();
+                throw;
+            }
 
             // Check the file sizes. If they are not the same, the files
             // are not the same.
@@ -261,6 +269,7 @@ namespace WpfMediaEventOrganizer
 
                         if (fileNameShort != null)
                         {
+                            string checksum = null;
                             if (data.ignoreDuplicates)
                             {
                                 try
@@ -268,7 +277,7 @@ namespace WpfMediaEventOrganizer
                                     progress.status = "Computing checksum for " + fileNameShort;
                                     m_backgroundWorker.ReportProgress((int)progress.percentProgress, progress);
 
-                                    string checksum = GetMD5HashFromFile(fileName);
+                                    checksum = GetMD5HashFromFile(fileName);
                                     if (checksum != null)
                                     {
                                         // The first file seen with a given checksum becomes the
@@ -324,6 +333,11 @@ namespace WpfMediaEventOrganizer
                                 if (data.moveFiles)
                                 {
                                     File.Move(fileName, newFileName);
+                                    // A moved reference file is compared at its new place.
+                                    if (checksum != null && m_fileChecksums[checksum] == fileName)
+                                    {
+                                        m_fileChecksums[checksum] = newFileName;
+                                    }
                                 }
                                 else
                                 {

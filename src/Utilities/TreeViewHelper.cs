@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Controls;
 
 namespace WpfMediaEventOrganizer.Utilities
@@ -33,12 +34,19 @@ namespace WpfMediaEventOrganizer.Utilities
                     if (currentContainer.ItemContainerGenerator.Status
                         != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                     {
-                        // Once generation finishes, the status changes and the walk continues one
-                        // level down.
-                        currentContainer.ItemContainerGenerator.StatusChanged += delegate
+                        // Once generation finishes, the walk continues one level down and the
+                        // handler removes itself.
+                        EventHandler expandWhenGenerated = null;
+                        expandWhenGenerated = delegate
                         {
-                            ExpandSubContainers(currentContainer);
+                            if (currentContainer.ItemContainerGenerator.Status
+                                == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
+                            {
+                                currentContainer.ItemContainerGenerator.StatusChanged -= expandWhenGenerated;
+                                ExpandSubContainers(currentContainer);
+                            }
                         };
+                        currentContainer.ItemContainerGenerator.StatusChanged += expandWhenGenerated;
                     }
                     // otherwise expand the sub-containers:
                     else

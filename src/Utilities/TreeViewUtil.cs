@@ -61,7 +61,9 @@ namespace WpfMediaEventOrganizer.Utilities
                     foreach (var i in item.Items)
                     {
                         ItemsControl dObj2 = item.ItemContainerGenerator.ContainerFromItem(i) as ItemsControl;
-                        dObj = GetContainerFormObject(dObj2, obj);
+                        // A sibling without a generated container is passed over.
+                        if (dObj2 != null)
+                            dObj = GetContainerFormObject(dObj2, obj);
                         if (dObj != null)
                             break;
                     }
