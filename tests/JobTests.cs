@@ -63,6 +63,8 @@ namespace WpfMediaEventOrganizer.Tests
             Assert.Contains(noDate, Event.s_ignored);
             Assert.Contains(broken, Event.s_ignored);
             Assert.Equal(5, Event.s_paths.Count);
+            // The tree's root item shows the root event, which has no date.
+            Assert.Equal("", Organize.rootEvent.DateImageTaken);
             Assert.Null(RecurseFolders.loadFolders(false, Path.Combine(m_folder, "missing"), TestPhotos.Worker(), 100.0));
         }
 
@@ -106,8 +108,12 @@ namespace WpfMediaEventOrganizer.Tests
             }
             Organize.rootEvent.rejiggleOrphanNodes();
             Organize.rootEvent.addNumbers();
+            // The tree view hears that the day of the deleted photo is gone.
+            bool removed = false;
+            Organize.rootEvent[0].CollectionChanged += delegate { removed = true; };
             Organize.rootEvent.addPaths();
 
+            Assert.True(removed);
             Assert.Equal(new string[] { "a.jpg b.jpg g.jpg", "d.jpg", "e.jpg" }, new string[] {
                 TestPhotos.PhotoNames(Organize.rootEvent[0]), TestPhotos.PhotoNames(Organize.rootEvent[1]),
                 TestPhotos.PhotoNames(Organize.rootEvent[2]) });

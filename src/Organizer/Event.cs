@@ -440,7 +440,7 @@ namespace WpfMediaEventOrganizer.Organizer
                         }
                         else
                         {
-                            this.Items.RemoveAt(x);
+                            this.RemoveAt(x);
                             x--;
 
                             if (Event.s_paths.ContainsKey(eventData.m_filePath) == true)
@@ -455,7 +455,7 @@ namespace WpfMediaEventOrganizer.Organizer
                     eventData.addPaths();
                     if (eventData.Count == 0 && eventData.m_filePath == null)
                     {
-                        this.Items.RemoveAt(x);
+                        this.RemoveAt(x);
                         x--;
                     }
                 }
@@ -534,7 +534,7 @@ namespace WpfMediaEventOrganizer.Organizer
             String printString = "";
 
             String toAdd = "[" + m_title + ":" + m_filePath + "] " + m_dateRange.toString("MMM/dd/yyyy");
-            toAdd = toAdd.PadLeft(m_depth * 10, ' ');
+            toAdd = toAdd.PadLeft(toAdd.Length + m_depth * 10, ' ');
 
             printString += toAdd + "\r\n";
 
@@ -719,9 +719,13 @@ namespace WpfMediaEventOrganizer.Organizer
                 else
                 {
                     string dateString;
-                    // A group at depth 0 would index -1 here; the date text depends on the gap of
-                    // the level above.
-                    if (Organize.DEFAULT_GAPS[this.m_depth - 1].Days >= 365)
+                    // The date text depends on the gap of the level above; the root has none and
+                    // shows no date.
+                    if (this.m_depth == 0)
+                    {
+                        dateString = "";
+                    }
+                    else if (Organize.DEFAULT_GAPS[this.m_depth - 1].Days >= 365)
                     {
                         dateString = "[" + m_dateRange.getDate().Year.ToString() + "] ";
                     }

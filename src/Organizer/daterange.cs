@@ -72,8 +72,8 @@ namespace WpfMediaEventOrganizer.Organizer
             // if the range is greater than a month, we want to test month only
             else if (gap >= TimeSpan.FromDays(30.0))
             {
-                if (date.Date.Month >= m_fromDate.Date.Month &&
-                    date.Date.Month <= m_toDate.Date.Month)
+                if (months(date) >= months(m_fromDate) &&
+                    months(date) <= months(m_toDate))
                     return true;
             }
             // if the range is greater than or equal to a one day, we want to test date only
@@ -116,8 +116,8 @@ namespace WpfMediaEventOrganizer.Organizer
             // if the range is greater than a month, we want to test month only
             else if (gap >= TimeSpan.FromDays(30.0))
             {
-                if (date.Date.Month > (m_fromDate.Date - gap).Month &&
-                    date.Date.Month < m_fromDate.Date.Month)
+                if (months(date) > months(m_fromDate.Date - gap) &&
+                    months(date) < months(m_fromDate))
                     return true;
             }
             // if the range is greater than or equal to a one day, we want to test date only
@@ -159,8 +159,8 @@ namespace WpfMediaEventOrganizer.Organizer
             // if the range is greater than a month, we want to test month only
             else if (gap >= TimeSpan.FromDays(30.0))
             {
-                if (date.Date.Month > m_toDate.Date.Month &&
-                    date.Date.Month < (m_toDate.Date + gap).Month)
+                if (months(date) > months(m_toDate) &&
+                    months(date) < months(m_toDate.Date + gap))
                     return true;
             }
             // if the range is greater than or equal to a day, we want to test date only
@@ -176,6 +176,12 @@ namespace WpfMediaEventOrganizer.Organizer
                 return true;
 
             return false;
+        }
+
+        // counts months from year zero, so month tests tell the years apart
+        private static int months(DateTime date)
+        {
+            return date.Year * 12 + date.Month;
         }
 
         // blindly gets the from date
