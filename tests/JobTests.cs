@@ -163,6 +163,13 @@ namespace WpfMediaEventOrganizer.Tests
             Assert.Equal(m_folder, loaded.m_propertyBag["DirectoryPathTextBox"]);
             Assert.Null(loaded.m_propertyBag["Unset"]);
             Assert.Null(ProgramData.Load(Path.Combine(m_folder, "missing.mad")));
+
+            // A bare file name is saved in the current folder.
+            string current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(m_folder);
+            programData.Save("MEOProgramData.mad");
+            Directory.SetCurrentDirectory(current);
+            Assert.True(File.Exists(Path.Combine(m_folder, "MEOProgramData.mad")));
         }
 
         [Fact]

@@ -82,6 +82,13 @@ namespace WpfMediaEventOrganizer.Folder
                 worker.ReportProgress((int)actualpercentprogress, "Error processing: " + e.Message);
             }
 
+            // Only the top-level call passes 100, so the shared static counter is reset there,
+            // before anything is reported; deeper calls keep adding to it.
+            if (percentProgress == 100)
+            {
+                actualpercentprogress = 0;
+            }
+
             double total = fileNames.Length + subFolders.Length;
 
             // An empty or unreadable folder still advances the bar by its whole share, so the
@@ -95,12 +102,6 @@ namespace WpfMediaEventOrganizer.Folder
 
             worker.ReportProgress((int)actualpercentprogress, "Processing " + path);
             double percentAdd = percentProgress * (1.0 / total);
-            // Only the top-level call passes 100, so the shared static counter is reset there;
-            // deeper calls keep adding to it.
-            if (percentProgress == 100)
-            {
-                actualpercentprogress = 0;
-            }
 
             foreach (String fileName in fileNames)
             {

@@ -20,10 +20,9 @@ namespace WpfMediaEventOrganizer.Utilities
             try
             {
                 string directoryPath = System.IO.Path.GetDirectoryName(fileName);
-                if (!Directory.Exists(directoryPath))
+                // A bare file name has no directory part and is saved in the current folder.
+                if (!String.IsNullOrEmpty(directoryPath) && !Directory.Exists(directoryPath))
                 {
-                    // GetDirectoryName returns null for a root path, which makes this throw; the
-                    // catch below then skips saving silently.
                     Directory.CreateDirectory(directoryPath);
                 }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -47,9 +48,12 @@ namespace WpfMediaEventOrganizer.Media.Photo
     /// </summary>
     public class BitmapConverter : IValueConverter
     {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
-        /// Each call creates a new GDI bitmap handle from the Bitmap to build the WPF source;
-        /// non-Bitmap input yields null.
+        /// Each call creates a new GDI bitmap handle from the Bitmap to build the WPF source and
+        /// frees it once the source holds its own copy; non-Bitmap input yields null.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -57,7 +61,15 @@ namespace WpfMediaEventOrganizer.Media.Photo
             if (m_Bitmap != null)
             {
                 BitmapSource m_ThumbBitmap = null;
-                m_ThumbBitmap = Imaging.CreateBitmapSourceFromHBitmap(m_Bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                IntPtr hBitmap = m_Bitmap.GetHbitmap();
+                try
+                {
+                    m_ThumbBitmap = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
                 return m_ThumbBitmap;
             }
 

@@ -209,7 +209,7 @@ namespace WpfMediaEventOrganizer.Media.Photo
         // next page
         public int NextPage()
         {
-            if (m_currentPage < m_maxPages)
+            if (m_currentPage < m_maxPages - 1)
             {
                 m_currentPage += 1;
                 LoadPhotos(m_currentPage);
@@ -253,10 +253,13 @@ namespace WpfMediaEventOrganizer.Media.Photo
                 }
                 catch (DirectoryNotFoundException)
                 {
-                    // Only a missing directory is caught, and the loop goes on with the next file;
-                    // any other exception ends the load.
+                    // A missing directory is reported, and the loop goes on with the next file.
                     System.Windows.MessageBox.Show("No Such Directory");
                 }                
+                catch (Exception)
+                {
+                    // A file that can't be read or decoded is left off the page.
+                }
             }
 
             // keep the list so we can apply later
