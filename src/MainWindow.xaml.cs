@@ -393,7 +393,7 @@ namespace WpfMediaEventOrganizer
 			UpdateState("Done recomputing...");
 			Event newRootEvent = (Event)e.Result;
 			UpdateState("Optimizing...");
-			RecurseFolders.finishCopyToNewEventRoot((Event)newRootEvent);
+			RecurseFolders.finishCopyToNewEventRoot(newRootEvent);
 			UpdateState(COMPLETED_LOADING);
 			progressBar2.Visibility = Visibility.Hidden;
 			OrganizeButton.IsEnabled = true;
@@ -439,7 +439,7 @@ namespace WpfMediaEventOrganizer
             // These values are the sync points the timer compares with the live tree and combo
             // box. A mismatch makes it load the newer selection or page.
             m_selectedItemHash = args.m_event.GetHashCode();
-            m_selectedPage = (int)args.m_page;
+            m_selectedPage = args.m_page;
         }
 
 
@@ -506,7 +506,7 @@ namespace WpfMediaEventOrganizer
                 m_selectedItemChanged.RunWorkerAsync(args);
             }
 			else {
-				ApplyPhotos(selectedEvent, PrepPhotos((List<string>)null, page));
+				ApplyPhotos(selectedEvent, PrepPhotos(null, page));
 			}
         }
 
@@ -799,7 +799,7 @@ namespace WpfMediaEventOrganizer
             {
                 foreach (Event rootChild in item.Items)
                 {
-                    TreeViewItem subItem = (TreeViewItem)(item.ItemContainerGenerator.ContainerFromItem(rootChild) as TreeViewItem);
+                    TreeViewItem subItem = item.ItemContainerGenerator.ContainerFromItem(rootChild) as TreeViewItem;
                     // Only realized, expanded children are visited. Collapsed branches have no
                     // containers to collapse.
                     if (subItem != null && subItem.IsExpanded)
@@ -1004,7 +1004,7 @@ namespace WpfMediaEventOrganizer
         {
 
             // Load ProgramData
-            m_programData = (ProgramData) ProgramData.Load(m_programDataFilename);
+            m_programData = ProgramData.Load(m_programDataFilename);
             if (m_programData == null)
                 m_programData = new ProgramData();
             // else all variable are indexed by name in m_programData.m_propertyBag

@@ -704,7 +704,7 @@ namespace WpfMediaEventOrganizer.Organizer
 
 		private ObservableCollection<Event> getSubEvents()
 		{
-			return (ObservableCollection<Event>)this;
+			return this;
 		}
 
         public String DateImageTaken

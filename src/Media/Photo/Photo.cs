@@ -57,7 +57,7 @@ namespace WpfMediaEventOrganizer.Media.Photo
 
             // Multiplying before dividing keeps the ratio: 3000 * 240 / 2000 = 360, while 3000 /
             // 2000 * 240 would give 240.
-            newWidth = (int)frame.PixelWidth * newHeight / (int)frame.PixelHeight;
+            newWidth = frame.PixelWidth * newHeight / frame.PixelHeight;
 
             double scaleX, scaleY;
             scaleX = (double)newWidth / oldWidth;
