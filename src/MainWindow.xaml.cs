@@ -120,7 +120,7 @@ namespace WpfMediaEventOrganizer
                 // we want to extend through the top bar.
                 margins.cyTopHeight = Convert.ToInt32(((int)topBar.ActualHeight + 5) * (dy / 96));
                 margins.cyBottomHeight = Convert.ToInt32(5 * (dy / 96));
-                int ret = NonClientRegionAPI.DwmExtendFrameIntoClientArea(mainWindowSrc.Handle, ref margins);
+                NonClientRegionAPI.DwmExtendFrameIntoClientArea(mainWindowSrc.Handle, ref margins);
             }
             catch (System.DllNotFoundException)
             {
@@ -370,8 +370,6 @@ namespace WpfMediaEventOrganizer
         /// <param name="e"></param>
 		private void SliderBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
-			int days = (int)(e.Argument);
-
 			// Occurs outside of UI thread
             e.Result = RecurseFolders.copyToNewEventRoot(null, m_sliderBackgroundWorker);
 			

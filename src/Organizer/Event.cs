@@ -598,8 +598,7 @@ namespace WpfMediaEventOrganizer.Organizer
                 if (m_filePath != null)
                 {
                     //split model into 2 at leaf nodes accoding to gap parameter
-                    Event rejiggle1 = null;
-                    rejiggle1 = new Event(m_filePath, new DateRange(m_dateRange));
+                    Event rejiggle1 = new Event(m_filePath, new DateRange(m_dateRange));
                     rejiggle1.setDepth(m_depth + 1);
                     this.Add(rejiggle1);
 
@@ -713,8 +712,7 @@ namespace WpfMediaEventOrganizer.Organizer
             {
                 if (m_filePath != null)
                 {
-                    String photoTitle;
-                    return photoTitle = "[" + m_dateRange.getDate().ToString("MMM/dd/yy") + "] ";
+                    return "[" + m_dateRange.getDate().ToString("MMM/dd/yy") + "] ";
                 }
                 else
                 {
@@ -752,8 +750,7 @@ namespace WpfMediaEventOrganizer.Organizer
 			{
                 if (m_filePath != null)
                 {
-                    String dirName = (m_filePath.Substring(m_filePath.LastIndexOf(Path.DirectorySeparatorChar) + 1));
-                    return dirName;
+                    return m_filePath.Substring(m_filePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 }
                 else if (m_countInCollection == -1)
                 {

@@ -51,9 +51,8 @@ namespace WpfMediaEventOrganizer.Utilities
 
         public static DependencyObject GetContainerFormObject(ItemsControl item, object obj)
         {
-            DependencyObject dObj = null;
             // This level is checked first, then each child container is searched in turn.
-            dObj = item.ItemContainerGenerator.ContainerFromItem(obj);
+            DependencyObject dObj = item.ItemContainerGenerator.ContainerFromItem(obj);
             if (dObj == null)
             {
                 if (item.Items.Count > 0)

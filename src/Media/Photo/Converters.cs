@@ -36,8 +36,7 @@ namespace WpfMediaEventOrganizer.Media.Photo
                 return new Object[2];
             }
 
-            string[] splitValues = new string[2];
-            splitValues = ((string)value).Split('x');
+            string[] splitValues = ((string)value).Split('x');
 
             return new Object[] { UInt32.Parse(splitValues[0]), UInt32.Parse(splitValues[1]) };
         }

@@ -25,7 +25,6 @@ namespace WpfMediaEventOrganizer.Media.Photo
             // The Uri constructor needs an absolute path; a relative one throws
             // UriFormatException.
             _source = new Uri(path);
-            string extension = System.IO.Path.GetExtension(_path);
 
             // Decodes the file; a missing or unreadable file throws here, before any metadata is
             // read.
