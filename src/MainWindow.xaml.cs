@@ -233,16 +233,16 @@ namespace WpfMediaEventOrganizer
         private bool LoadIt()
         {
             UpdateState("Loading events from file...");
-            double temp;
+            double gap;
             bool? addYear;
             bool? addMonth;
-            Event newEvents = Event.Load(DirectoryPathTextBox.Text, out temp, out addYear, out addMonth);
+            Event newEvents = Event.Load(DirectoryPathTextBox.Text, out gap, out addYear, out addMonth);
             if (newEvents != null)
             {
                 // The guard must be raised before the check boxes are set, because setting
                 // IsChecked raises Checked or Unchecked, and each of those calls reCompute.
                 m_dontRecompute = true;
-                slider1.Value = temp;
+                slider1.Value = gap;
                 AddYearCheckBox.IsChecked = addYear;
                 AddMonthCheckBox.IsChecked = addMonth;
                 m_dontRecompute = false;
@@ -325,7 +325,7 @@ namespace WpfMediaEventOrganizer
 
 
 		// This could be called from other thread.
-		private void setEventDaysText(int intValue) {
+		private void setEventGaps(int intValue) {
 			// The gap table is rebuilt in place from index 0, so the checked boxes decide how many
 			// leading slots the year and month levels take.
 			int i = 0;
@@ -347,13 +347,13 @@ namespace WpfMediaEventOrganizer
 			Organize.DEFAULT_GAPS[i++] = new TimeSpan(intValue, 0, 0, 0);
 
             if (intValue <= 1)
-                Organize.DEFAULT_GAPS[i++] = TimeSpan.Zero; // This totensures default works
+                Organize.DEFAULT_GAPS[i++] = TimeSpan.Zero; // This ensures default works
             else
             {
                 Organize.DEFAULT_GAPS[i++] = new TimeSpan(1, 0, 0, 0);
                 // The zero gap always closes the filled part of the table, so every photo still
                 // falls into some finest level.
-                Organize.DEFAULT_GAPS[i++] = TimeSpan.Zero; // This totensures default works
+                Organize.DEFAULT_GAPS[i++] = TimeSpan.Zero; // This ensures default works
             }
 		    // The title is reset after the gaps change, so the regenerated event names follow the
 		    // new levels.
@@ -634,7 +634,7 @@ namespace WpfMediaEventOrganizer
                 progressBar2.Visibility = Visibility.Visible;
 				// The gaps are written here on the UI thread before the worker starts. The worker
 				// only rebuilds the tree from Organize's current gaps and is never handed them.
-				setEventDaysText(intValue);
+				setEventGaps(intValue);
 				m_sliderBackgroundWorker.RunWorkerAsync(intValue);
                 return;
             }

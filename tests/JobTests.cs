@@ -73,7 +73,7 @@ namespace WpfMediaEventOrganizer.Tests
         {
             FindPictures();
 
-            // Window1.reCompute(7) with both boxes checked: setEventDaysText, then the worker.
+            // Window1.reCompute(7) with both boxes checked: setEventGaps, then the worker.
             Organize.DEFAULT_GAPS[0] = TimeSpan.FromDays(365);
             Organize.DEFAULT_GAPS[1] = TimeSpan.FromDays(30);
             Organize.DEFAULT_GAPS[2] = TimeSpan.FromDays(7);

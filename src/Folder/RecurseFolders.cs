@@ -113,7 +113,7 @@ namespace WpfMediaEventOrganizer.Folder
                 try
                 {
                     Event leafEventData = null;
-                    bool shortCircuitToPotentitalDays = false;
+                    bool shortCircuitToPotentialDays = false;
 
                     // Files that had no capture date or failed to read are cached as ignored and
                     // are not opened again on later scans.
@@ -127,7 +127,7 @@ namespace WpfMediaEventOrganizer.Folder
                     if (Event.s_paths.ContainsKey(fileName))
                     {
                         leafEventData = Event.s_paths[fileName];
-                        shortCircuitToPotentitalDays = true;
+                        shortCircuitToPotentialDays = true;
                     }
                     if (leafEventData == null)
                     {
@@ -147,7 +147,7 @@ namespace WpfMediaEventOrganizer.Folder
                     {
                         if (rescan == true)
                         {
-                            if (shortCircuitToPotentitalDays == false)
+                            if (shortCircuitToPotentialDays == false)
                             {
                                 eventData.Add(leafEventData);
                             }

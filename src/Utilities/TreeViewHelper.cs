@@ -9,7 +9,7 @@ namespace WpfMediaEventOrganizer.Utilities
         /// Expands the tree view so all child nodes are shown
         /// </summary>
         /// <param name="treeView"></param>
-        public static void ExpanAll(TreeView treeView)
+        public static void ExpandAll(TreeView treeView)
         {
             ExpandSubContainers(treeView);
         }

@@ -34,7 +34,7 @@ namespace WpfMediaEventOrganizer.Utilities
             {
                 // ContainerFromItem finds only generated containers, so items under nodes never
                 // expanded may not be found.
-                DependencyObject dObj = GetContainerFormObject(treeView, obj);
+                DependencyObject dObj = GetContainerFromObject(treeView, obj);
                 TreeViewItem item = dObj as TreeViewItem;
                 // Walks up to the nearest TreeViewItem; if there is none, GetParent eventually
                 // gets null and throws, which the catch turns into null.
@@ -49,7 +49,7 @@ namespace WpfMediaEventOrganizer.Utilities
             return null;
         }
 
-        public static DependencyObject GetContainerFormObject(ItemsControl item, object obj)
+        public static DependencyObject GetContainerFromObject(ItemsControl item, object obj)
         {
             // This level is checked first, then each child container is searched in turn.
             DependencyObject dObj = item.ItemContainerGenerator.ContainerFromItem(obj);
@@ -62,7 +62,7 @@ namespace WpfMediaEventOrganizer.Utilities
                         ItemsControl dObj2 = item.ItemContainerGenerator.ContainerFromItem(i) as ItemsControl;
                         // A sibling without a generated container is passed over.
                         if (dObj2 != null)
-                            dObj = GetContainerFormObject(dObj2, obj);
+                            dObj = GetContainerFromObject(dObj2, obj);
                         if (dObj != null)
                             break;
                     }

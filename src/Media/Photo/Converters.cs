@@ -56,20 +56,20 @@ namespace WpfMediaEventOrganizer.Media.Photo
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            Bitmap m_Bitmap = (value as Bitmap);
-            if (m_Bitmap != null)
+            Bitmap bitmap = (value as Bitmap);
+            if (bitmap != null)
             {
-                BitmapSource m_ThumbBitmap = null;
-                IntPtr hBitmap = m_Bitmap.GetHbitmap();
+                BitmapSource thumbBitmap = null;
+                IntPtr hBitmap = bitmap.GetHbitmap();
                 try
                 {
-                    m_ThumbBitmap = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    thumbBitmap = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 }
                 finally
                 {
                     DeleteObject(hBitmap);
                 }
-                return m_ThumbBitmap;
+                return thumbBitmap;
             }
 
             return null;
